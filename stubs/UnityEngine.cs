@@ -52,6 +52,9 @@ namespace UnityEngine
             }
         }
 
+        public static T[] FindObjectsOfType<T>() where T : Object
+            => GameObject.all.ToList().SelectMany(g => g.components.OfType<T>()).ToArray();
+
         // There are no scenes to unload here.
         public static void DontDestroyOnLoad(Object obj) { }
     }
