@@ -12,6 +12,7 @@ public class AttackTests
     {
         ENT_Player p = World.Player(out Vector3 at);
         Denizen ahead = Scene.Denizen(at + new Vector3(0f, 1f, 6f), false);
+        ahead.gameObject.AddComponent<Rigidbody>();
         Denizen viaHitbox = Scene.Denizen(at + new Vector3(1f, 1f, 9f), true);
         Denizen behind = Scene.Denizen(at + new Vector3(0f, 1f, -6f), false);
         GameObject crate = Scene.Box("Crate", at + new Vector3(-1.5f, 0.5f, 7f), Vector3.one);
