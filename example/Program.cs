@@ -69,6 +69,8 @@ public static class Program
         Rigidbody crate = Scene.Box("Crate", new Vector3(-1.5f, 0.5f, 7f), Vector3.one).AddComponent<Rigidbody>();
         Scene.Box("Wall", new Vector3(0f, 5f, 200.5f), new Vector3(40f, 10f, 1f));
         Scene.Load();
+        // A second of the game starting up, while the plug-in's sounds load.
+        for (int i = 0; i < 60; i++) StandIn.Frame();
 
         string line;
         while ((line = Console.ReadLine()) != null)

@@ -14,7 +14,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None, Space, LeftControl, LeftShift,
+        Space, LeftControl,
         A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
     }
 
@@ -345,7 +345,6 @@ namespace UnityEngine
     {
         public Collider collider;
         public Vector3 point;
-        public float distance;
     }
 
     public abstract class Collider : Component
@@ -486,7 +485,7 @@ namespace UnityEngine
         public static int OverlapCapsuleNonAlloc(Vector3 point0, Vector3 point1, float radius, Collider[] results, int layerMask, QueryTriggerInteraction q)
             => Fill(Near(q, (point0 + point1) / 2f, radius + (point1 - point0).magnitude / 2f).Where(c => Distance(c, point0, point1) <= radius), results);
 
-        // A collider already overlapping at the start reports a zero point and distance.
+        // A collider already overlapping at the start reports a zero point.
         public static int CapsuleCastNonAlloc(Vector3 point1, Vector3 point2, float radius, Vector3 direction, RaycastHit[] results,
                                               float maxDistance, int layerMask, QueryTriggerInteraction q)
         {
@@ -509,7 +508,7 @@ namespace UnityEngine
                     if (Distance(c, point1 + direction * m, point2 + direction * m) <= radius) hi = m; else lo = m;
                 }
                 Distance(c, point1 + direction * hi, point2 + direction * hi, out Vector3 on);
-                results[n++] = new RaycastHit { collider = c, point = on, distance = hi };
+                results[n++] = new RaycastHit { collider = c, point = on };
             }
             return n;
         }
@@ -612,7 +611,7 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, DataProcessingError }
+        public enum Result { Success, ConnectionError, DataProcessingError }
 
         internal string url;
         internal AudioType type;
