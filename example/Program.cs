@@ -2,6 +2,7 @@
 // scene, loads the plug-in, then reads lines of "KEYS [SECONDS]" (KEYS is - or KeyCode names joined by +),
 // holds those keys at 60 frames a second and prints a status line after each.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using qConquestMod;
@@ -77,9 +78,15 @@ public static class Program
         {
             string[] parts = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) continue;
+            var keys = parts[0] == "-" ? new HashSet<KeyCode>() : parts[0].Split('+').Select(k => Enum.Parse<KeyCode>(k, true)).ToHashSet();
+            // A key held on the line before is let go for a frame, so that this line presses it again.
+            if (keys.Overlaps(StandIn.Keys))
+            {
+                StandIn.Keys.Clear();
+                StandIn.Frame();
+            }
             StandIn.Keys.Clear();
-            if (parts[0] != "-")
-                foreach (string key in parts[0].Split('+')) StandIn.Keys.Add(Enum.Parse<KeyCode>(key, true));
+            StandIn.Keys.UnionWith(keys);
             int frames = parts.Length > 1 ? Math.Max(1, (int)(float.Parse(parts[1], CultureInfo.InvariantCulture) * 60f)) : 1;
             StandIn.Played.Clear();
             // Speed is measured over the last tenth of a second of the line.
@@ -94,7 +101,6 @@ public static class Program
                 }
                 StandIn.Frame();
             }
-            StandIn.Keys.Clear();
             float speed = (player.transform.position - mark).magnitude / Math.Max(Time.time - markTime, 1e-3f);
             Console.WriteLine(FormattableString.Invariant(
                 $"t={Time.time:0.00} pos={player.transform.position} speed={speed:0.0} flying={Powers.Flying} fast={Powers.FastFlying} ") +
