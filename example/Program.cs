@@ -56,7 +56,7 @@ public static class Program
 {
     public static void Main()
     {
-        Scene.Box("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(400f, 1f, 400f));
+        Scene.Box("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(700f, 1f, 700f));
         ENT_Player player = Scene.Player(new Vector3(0f, 1f, 0f));
         new GameObject("GameManager").AddComponent<CL_GameManager>();
         new GameObject("World").AddComponent<WorldLoader>();
@@ -65,10 +65,10 @@ public static class Program
             Scene.Denizen(new Vector3(0f, 1f, 6f), false),
             Scene.Denizen(new Vector3(1f, 1f, 9f), true),
             Scene.Denizen(new Vector3(0f, 1f, -6f), false),
-            Scene.Denizen(new Vector3(4f, 1f, 199f), false),
+            Scene.Denizen(new Vector3(4f, 1f, 299f), false),
         };
         Rigidbody crate = Scene.Box("Crate", new Vector3(-1.5f, 0.5f, 7f), Vector3.one).AddComponent<Rigidbody>();
-        Scene.Box("Wall", new Vector3(0f, 5f, 200.5f), new Vector3(40f, 10f, 1f));
+        Scene.Box("Wall", new Vector3(0f, 5f, 300.5f), new Vector3(40f, 10f, 1f));
         Scene.Load();
         // A second of the game starting up, while the plug-in's sounds load.
         for (int i = 0; i < 60; i++) StandIn.Frame();
