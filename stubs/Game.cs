@@ -13,15 +13,12 @@ public interface Damageable
     public class DamageInfo
     {
         public float amount;
-        public string type;
-        public List<string> tags;
-        public object source;
         public Vector3 position, force, direction;
         public GameObject sourceObject;
         public bool hasKilled;
 
         public static DamageInfo CreateDamageInfo(float amount, string type, List<string> tags, object source)
-            => new() { amount = amount, type = type, tags = tags, source = source };
+            => new() { amount = amount };
     }
 }
 

@@ -317,8 +317,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public readonly Shader shader;
-        public Material(Shader shader) => this.shader = shader;
+        public Material(Shader shader) { }
     }
 
     public class LineRenderer : Component
@@ -433,12 +432,10 @@ namespace UnityEngine
 
         public static void IgnoreCollision(Collider a, Collider b, bool ignore)
         {
-            if (ignore)
-            {
-                ignored.Add((a, b));
-                ignored.Add((b, a));
-            }
-            else ignored.RemoveWhere(p => p == (a, b) || p == (b, a));
+            // The plug-in only ever turns collisions off.
+            if (!ignore) return;
+            ignored.Add((a, b));
+            ignored.Add((b, a));
         }
 
         internal static bool Ignored(Collider a, Collider b) => ignored.Contains((a, b));

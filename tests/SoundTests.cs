@@ -105,18 +105,14 @@ public class SoundTests
         World.Player(out _);
         string folder = Path.Combine(Path.GetTempPath(), "qConquestSounds" + Environment.ProcessId);
         File.WriteAllText(Path.Combine(Directory.CreateDirectory(folder).FullName, "broken.wav"), "not audio");
-        foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Sounds"), "*", SearchOption.AllDirectories))
-        {
-            string copy = Path.Combine(folder, Path.GetRelativePath(Path.Combine(AppContext.BaseDirectory, "Sounds"), file));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy));
-            File.Copy(file, copy, true);
-        }
         var log = new StringWriter();
         TextWriter console = Console.Out;
         Console.SetOut(log);
         Sounds.Create(folder + "-missing");
-        Sounds.VoiceLines.Clear();
         Sounds.Create(folder);
+        // Then the plug-in's own folder again, as it was.
+        Sounds.VoiceLines.Clear();
+        Sounds.Create(Path.Combine(AppContext.BaseDirectory, "Sounds"));
         World.Run(1f);
         Console.SetOut(console);
         Directory.Delete(folder, true);
