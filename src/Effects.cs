@@ -13,6 +13,7 @@ namespace qConquestMod
         static Material Mat => mat ? mat : mat = new Material(Shader.Find("Sprites/Default") ?? Shader.Find("UI/Default"));
 
         static int activeFlashes;
+        bool holdsFlash;
         public static void Flash(Vector3 pos, float range, Color color)
         {
             // At most two flash lights at once; extra calls are dropped.
@@ -25,7 +26,15 @@ namespace qConquestMod
             l.color = color;
             l.intensity = 6f;
             l.shadows = LightShadows.None;
-            go.AddComponent<Effects>().StartCoroutine(FadeLight(l));
+            Effects fx = go.AddComponent<Effects>();
+            fx.holdsFlash = true;
+            fx.StartCoroutine(FadeLight(l));
+        }
+
+        // The slot is freed when the flash object goes, so one destroyed mid-fade frees it too.
+        void OnDestroy()
+        {
+            if (holdsFlash) activeFlashes--;
         }
 
         static System.Collections.IEnumerator FadeLight(Light l)
@@ -38,7 +47,6 @@ namespace qConquestMod
                 l.intensity = Mathf.Lerp(6f, 0f, age / 0.2f);
                 yield return null;
             }
-            activeFlashes--;
             if (l != null) Destroy(l.gameObject);
         }
 

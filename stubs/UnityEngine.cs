@@ -39,6 +39,7 @@ namespace UnityEngine
             {
                 c.destroyed = true;
                 c.gameObject.components.Remove(c);
+                (c as MonoBehaviour)?.Call("OnDestroy");
             }
             else if (obj is GameObject g)
             {
@@ -48,6 +49,7 @@ namespace UnityEngine
                     x.destroyed = x.transform.destroyed = true;
                     x.components.ForEach(k => k.destroyed = true);
                     GameObject.all.Remove(x);
+                    x.components.OfType<MonoBehaviour>().ToList().ForEach(b => b.Call("OnDestroy"));
                 }
             }
         }
