@@ -39,7 +39,6 @@ namespace UnityEngine
             {
                 c.destroyed = true;
                 c.gameObject.components.Remove(c);
-                (c as MonoBehaviour)?.Call("OnDestroy");
             }
             else if (obj is GameObject g)
             {
