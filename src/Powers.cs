@@ -148,20 +148,20 @@ namespace qConquestMod
             float spd = flyVel.magnitude;
             // Wind rises to 0.6 at FlyMaxSpeed; the fast loop has a 0.25 floor and peaks at 0.75.
             float wind = Flying && !paused ? Mathf.Clamp01(spd / Plugin.FlyMaxSpeed.Value) * 0.6f : 0f;
-            float wind2 = FastFlying && !paused ? 0.25f + 0.5f * Mathf.Clamp01(spd / Plugin.FastFlyMaxSpeed.Value) : 0f;
+            float fastWind = FastFlying && !paused ? 0.25f + 0.5f * Mathf.Clamp01(spd / Plugin.FastFlyMaxSpeed.Value) : 0f;
             wind *= Plugin.FlightVolume.Value;
-            wind2 *= Plugin.FlightVolume.Value;
+            fastWind *= Plugin.FlightVolume.Value;
             // Frame-rate independent smoothing toward the target volume; at 60 fps each frame
             // closes about 15% of the gap.
-            float dt = 1f - Mathf.Exp(-10f * Time.unscaledDeltaTime);
+            float blend = 1f - Mathf.Exp(-10f * Time.unscaledDeltaTime);
             if (Sounds.WindLoop != null)
             {
-                Sounds.WindLoop.volume = Mathf.Lerp(Sounds.WindLoop.volume, wind * Sounds.Volume, dt);
+                Sounds.WindLoop.volume = Mathf.Lerp(Sounds.WindLoop.volume, wind * Sounds.Volume, blend);
                 Sounds.WindLoop.pitch = 0.85f + 0.4f * Mathf.Clamp01(spd / Plugin.FlyMaxSpeed.Value);
             }
             if (Sounds.FastLoop != null)
             {
-                Sounds.FastLoop.volume = Mathf.Lerp(Sounds.FastLoop.volume, wind2 * Sounds.Volume, dt);
+                Sounds.FastLoop.volume = Mathf.Lerp(Sounds.FastLoop.volume, fastWind * Sounds.Volume, blend);
                 Sounds.FastLoop.pitch = 0.9f + 0.4f * Mathf.Clamp01(spd / Plugin.FastFlyMaxSpeed.Value);
             }
         }
