@@ -554,7 +554,7 @@ namespace qConquestMod
                 {
                     GameObject owner = dm.GetGameObject();
                     // Deduplicated on the owning object, or on the collider when there is none.
-                    if (done.Add(owner != null ? (Object)owner : col))
+                    if (done.Add(owner != null ? owner : col))
                     {
                         dm.Damage(MakeInfo(p, point, force, LethalFor(dm)));
                         touched = true;
@@ -563,7 +563,7 @@ namespace qConquestMod
             }
 
             // shove any dynamic rigidbody
-            if (body != null && body && !body.isKinematic && done.Add(body))
+            if (body != null && !body.isKinematic && done.Add(body))
             {
                 // VelocityChange ignores mass, so light and heavy props reach the same speed.
                 body.AddForceAtPosition(force, point, ForceMode.VelocityChange);
