@@ -388,8 +388,8 @@ namespace qConquestMod
             }
         }
 
-        /// <summary>Landing/intentional impact: damage everything around the crash site and shove it away.</summary>
         static float lastImpactTime = -10f;
+        /// <summary>Landing/intentional impact: damage everything around the crash site and shove it away.</summary>
         static void Impact(ENT_Player p, Vector3 pos, float speed, Vector3 normal)
         {
             // Impacts within 0.25 seconds of the last one are ignored.
@@ -420,8 +420,8 @@ namespace qConquestMod
             }
         }
 
-        /// <summary>"Thunderclap": a forward capsule overlap that damages and launches everything inside it.</summary>
         static float lastClapTime = -10f;
+        /// <summary>"Thunderclap": a forward capsule overlap that damages and launches everything inside it.</summary>
         public static void Clap(ENT_Player p)
         {
             if (Time.time - lastClapTime < Plugin.ClapCooldown.Value) return;
